@@ -3,6 +3,9 @@ using MelonLoader;
 using UnityEngine;
 using BoneLib;
 
+[assembly: MelonInfo(typeof(PhysicsRemover.MainMod), "PhysicsRemover", "1.1.0", "seldera")]
+[assembly: MelonGame("Stress Level Zero", "BONELAB")]
+
 namespace PhysicsRemover
 {
     public class MainMod : MelonMod

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.SceneManagement;
