@@ -218,9 +218,13 @@ namespace PhysicsRemover
             var interactable = hitCollider.GetComponentInParent<InteractableHost>();
             var rbParent = hitCollider.GetComponentInParent<Rigidbody>();
 
+            // SingleColliderOnly: only the Rigidbody that the hit collider belongs to
+            bool singleRigidbody = ModConfig.TargetScope.Value == "SingleColliderOnly" && rbParent != null;
+
             // Find the root object to freeze (e.g. whole weapon or target wall)
             GameObject targetGo;
-            if (interactable != null) targetGo = interactable.gameObject;
+            if (singleRigidbody) targetGo = rbParent.gameObject;
+            else if (interactable != null) targetGo = interactable.gameObject;
             else if (rbParent != null) targetGo = rbParent.gameObject;
             else targetGo = hitCollider.gameObject;
 
@@ -266,6 +270,7 @@ namespace PhysicsRemover
             List<Rigidbody> targets = new List<Rigidbody>();
 
             // 1. Add all child rigidbodies (e.g. car wheels, elevator platform parts, weapon components)
+            if (!singleRigidbody)
             foreach (var childRb in targetGo.GetComponentsInChildren<Rigidbody>(true))
             {
                 if (childRb != null && !targets.Contains(childRb))
