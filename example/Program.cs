@@ -44,6 +44,7 @@ public sealed class Host
         var rig = new GameObject("RigManager");
         Object.DontDestroyOnLoad(rig);
         _rig = rig.transform;
+        _objects[rig.name] = rig;
         BoneLib.Player.RigManager = rig.AddComponent<RigManager>();
         _head = RigPart("Head", 0, 1.6f);
         BoneLib.Player.Head = _head;
@@ -101,13 +102,14 @@ public sealed class Host
         switch (a[0])
         {
             case "box":
+                int under = Array.IndexOf(a, "under");
+                var parent = under > 0 ? Get(a[under + 1]).transform : null;
                 var go = new GameObject(a[1]);
                 go.transform.position = V(2);
                 go.AddComponent<BoxCollider>().size = V(5);
                 if (a.Contains("rb")) go.AddComponent<Rigidbody>();
                 if (a.Contains("host")) go.AddComponent<InteractableHost>();
-                int under = Array.IndexOf(a, "under");
-                if (under > 0) go.transform.SetParent(Get(a[under + 1]).transform);
+                go.transform.SetParent(parent);
                 _objects[a[1]] = go;
                 Console.WriteLine($"{a[1]} placed at {go.transform.position}");
                 break;

@@ -462,8 +462,11 @@ namespace PhysicsRemover
 
                 var rbParent = col.GetComponentInParent<Rigidbody>();
                 GameObject targetGo = rbParent != null ? rbParent.gameObject : col.gameObject;
+                // Same root as ProcessTarget, so a prop with several Rigidbodies is not frozen and then unfrozen
+                var interactable = col.GetComponentInParent<InteractableHost>();
+                if (interactable != null && (rbParent == null || ModConfig.TargetScope.Value != "SingleColliderOnly")) targetGo = interactable.gameObject;
 
-                if (processedGos.Add(targetGo))
+                if (processedGos.Add(targetGo) && !IsObjectFrozen(targetGo)) // a radius freeze never unfreezes
                 {
                     bool isMap = IsStaticMapObject(col);
                     if (ProcessTarget(col, isMap))
