@@ -32,7 +32,9 @@ public sealed class Host
     // Starts the game: the loader finds the mod through its assembly's MelonInfo, then the player's rig is placed.
     public Host()
     {
+        // A game started afresh in the same process (the tests) begins with no objects, rig or menu of an earlier one.
         foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) Object.Destroy(root);
+        if (BoneLib.Player.RigManager != null) Object.Destroy(BoneLib.Player.RigManager.gameObject);
         Page.Root.Elements.Clear();
         Assembly.Load("LabFusion");
         var info = Assembly.Load("PhysicsRemover").GetCustomAttribute<MelonInfoAttribute>()!;
@@ -181,6 +183,7 @@ public sealed class Host
                 break;
             case "quit":
                 _mod.OnApplicationQuit();
+                Execute(new[] { "laser" }, "laser");
                 Console.WriteLine("Quit");
                 return false;
             default:
@@ -196,7 +199,7 @@ public sealed class Host
     {
         if (!_objects.TryGetValue(name, out var go)) { Console.WriteLine($"No object named '{name}'"); return; }
         if (go == null) { Console.WriteLine($"{name}: gone"); return; }
-        Console.WriteLine($"{name}: at {go.transform.position}");
+        Console.WriteLine($"{name}: at {go.transform.position} rotation {go.transform.rotation}");
         foreach (var rb in go.GetComponentsInChildren<Rigidbody>(true))
             Console.WriteLine($"  {rb.name} Rigidbody: kinematic={rb.isKinematic} gravity={rb.useGravity} constraints={rb.constraints} " +
                 $"velocity={rb.velocity} angular={rb.angularVelocity} collisions={rb.detectCollisions}");
