@@ -8,7 +8,7 @@ public class FusionJobTests : HostTest
     private string RelayFreeze(string netprop)
     {
         string relayed = Run(netprop, "server on", "key F", "server off").Split('\n').Single(l => l.StartsWith("[LabFusion relay]"));
-        Assert.Empty(Run("key F", "key F").Split('\n').Where(l => l.StartsWith("[LabFusion relay]")));
+        Assert.DoesNotContain("[LabFusion relay]", Run("key F", "key F"));
         return relayed;
     }
 

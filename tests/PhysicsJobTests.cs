@@ -83,6 +83,10 @@ public class PhysicsJobTests : HostTest
         Assert.Contains("Floor Protected", Run("aim right 0 1.2 0 0 -1 0", "key F"));
         Assert.Contains("'Floor' is static map geometry", Run("click Protect Floor Under Player", "key F"));
         Assert.Equal(0, PhysicsManager.TotalModifiedCount);
+        // the NoCollide layer is seen through
+        Run("box Glass 0 1 3 2 2 0.1");
+        GameObject.Find("Glass")!.layer = LayerMask.NameToLayer("NoCollide");
+        Assert.Contains("Frozen: Crate", Run("aim right 0 1.2 0 0 0 1", "key F", "key F"));
         // nothing in reach, or only the player's own body
         Assert.Contains("No target object in sight!", Run("aim right 0 1.2 0 0 1 0", "key F"));
         Assert.Contains("No target object in sight!", Run("box Body 0 1.2 0.5 0.3 0.3 0.3 under RigManager", "aim right 0 1.2 0 0 0 1", "key F"));
