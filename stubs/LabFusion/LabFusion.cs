@@ -20,7 +20,7 @@ namespace LabFusion.SDK.Modules
 
     public static class ModuleManager
     {
-        public static readonly List<Module> Modules = new();
+        internal static readonly List<Module> Modules = new();
         public static void RegisterModule<T>() where T : Module, new() => Modules.Add(new T());
     }
 
