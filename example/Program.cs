@@ -32,8 +32,7 @@ public sealed class Host
     // Starts the game: the loader finds the mod through its assembly's MelonInfo, then the player's rig is placed.
     public Host()
     {
-        // A game started afresh in the same process (the tests) begins with no objects, rig or menu of an earlier one.
-        foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) Object.Destroy(root);
+        // A game started afresh in the same process (the tests) keeps no rig or menu of an earlier one; LoadScene clears its objects.
         if (BoneLib.Player.RigManager != null) Object.Destroy(BoneLib.Player.RigManager.gameObject);
         Page.Root.Elements.Clear();
         Assembly.Load("LabFusion");

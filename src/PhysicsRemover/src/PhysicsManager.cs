@@ -207,6 +207,20 @@ namespace PhysicsRemover
             return ProcessTarget(hit.collider, isMap);
         }
 
+        // Find the root object to freeze (e.g. whole weapon or target wall)
+        private static GameObject GetTargetObject(Collider hitCollider, Rigidbody rbParent, out bool singleRigidbody)
+        {
+            var interactable = hitCollider.GetComponentInParent<InteractableHost>();
+
+            // SingleColliderOnly: only the Rigidbody that the hit collider belongs to
+            singleRigidbody = ModConfig.TargetScope.Value == "SingleColliderOnly" && rbParent != null;
+
+            if (singleRigidbody) return rbParent.gameObject;
+            if (interactable != null) return interactable.gameObject;
+            if (rbParent != null) return rbParent.gameObject;
+            return hitCollider.gameObject;
+        }
+
         public static bool ProcessTarget(Collider hitCollider, bool isMapObject)
         {
             if (hitCollider == null) return false;
@@ -215,18 +229,8 @@ namespace PhysicsRemover
             // Ensure DisablePhysics legacy setting converts to FreezeInPlace
             if (targetMode != "DestroyObject") targetMode = "FreezeInPlace";
 
-            var interactable = hitCollider.GetComponentInParent<InteractableHost>();
             var rbParent = hitCollider.GetComponentInParent<Rigidbody>();
-
-            // SingleColliderOnly: only the Rigidbody that the hit collider belongs to
-            bool singleRigidbody = ModConfig.TargetScope.Value == "SingleColliderOnly" && rbParent != null;
-
-            // Find the root object to freeze (e.g. whole weapon or target wall)
-            GameObject targetGo;
-            if (singleRigidbody) targetGo = rbParent.gameObject;
-            else if (interactable != null) targetGo = interactable.gameObject;
-            else if (rbParent != null) targetGo = rbParent.gameObject;
-            else targetGo = hitCollider.gameObject;
+            GameObject targetGo = GetTargetObject(hitCollider, rbParent, out bool singleRigidbody);
 
             string objName = targetGo.name;
             int objId = targetGo.GetInstanceID();
@@ -461,10 +465,8 @@ namespace PhysicsRemover
                 }
 
                 var rbParent = col.GetComponentInParent<Rigidbody>();
-                GameObject targetGo = rbParent != null ? rbParent.gameObject : col.gameObject;
                 // Same root as ProcessTarget, so a prop with several Rigidbodies is not frozen and then unfrozen
-                var interactable = col.GetComponentInParent<InteractableHost>();
-                if (interactable != null && (rbParent == null || ModConfig.TargetScope.Value != "SingleColliderOnly")) targetGo = interactable.gameObject;
+                GameObject targetGo = GetTargetObject(col, rbParent, out _);
 
                 if (processedGos.Add(targetGo) && !IsObjectFrozen(targetGo)) // a radius freeze never unfreezes
                 {
