@@ -54,6 +54,8 @@ public class PhysicsJobTests : HostTest
         Assert.True(Body("Crate").isKinematic);
         Assert.Contains("No actions to undo!", Run("click ↩️ Undo Last", "key U"));
         Assert.False(Body("Crate").isKinematic);
+        // unfrozen by a second hit: nothing left to undo
+        Assert.Contains("No actions to undo!", Run("key F", "key F", "key U"));
     }
 
     [Fact]
@@ -62,7 +64,8 @@ public class PhysicsJobTests : HostTest
         string output = Run("box Ball 3 1 5 1 1 1 rb", "key F", "aim right 3 1.2 0 0 0 1", "key F", "click 🔥 Unfreeze All in Scene");
         Assert.True(output.Contains("Unfrozen all 2 objects"), output);
         Assert.False(Body("Ball").isKinematic || Body("Crate").isKinematic || Body("Lid").isKinematic);
-        Assert.Contains("No frozen objects in current scene.", Run("click 🔥 Unfreeze All in Scene"));
+        // unfrozen by a second hit or by undo: nothing left to unfreeze
+        Assert.Contains("No frozen objects in current scene.", Run("key F", "key F", "key F", "key U", "click 🔥 Unfreeze All in Scene"));
     }
 
     [Fact]
@@ -73,6 +76,9 @@ public class PhysicsJobTests : HostTest
         Assert.False(Body("Far").isKinematic);
         Assert.Contains("Frozen 1 objects within 3m", output);
         Assert.Contains("Frozen 1 objects within 5m", output);
+        // in Destroy mode too, a radius freeze freezes
+        Run("click Mode: Freeze Solid (Collisions Active) [Default]", "click Mode: Ghost / No-Collision (Pass-Through)", "player 9 0 0", "click 💥 Freeze in 3m Radius");
+        Assert.True(Body("Far").isKinematic);
         Assert.Contains("No objects found within 3m", Run("player 100 0 100", "click 💥 Freeze in 3m Radius"));
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MelonLoader;
 using UnityEngine;
 using BoneLib;
@@ -34,7 +35,7 @@ namespace PhysicsRemover
         // Undo stack to revert back the last freeze action
         private static readonly Stack<PhysicsActionRecord> _undoStack = new Stack<PhysicsActionRecord>();
 
-        // List of all modified records in current session to reset globally
+        // List of all modified records in current session still to restore, to reset globally
         private static readonly List<PhysicsActionRecord> _allModifiedRecords = new List<PhysicsActionRecord>();
 
         public static int UndoCount => _undoStack.Count;
@@ -221,13 +222,13 @@ namespace PhysicsRemover
             return hitCollider.gameObject;
         }
 
-        public static bool ProcessTarget(Collider hitCollider, bool isMapObject)
+        public static bool ProcessTarget(Collider hitCollider, bool isMapObject, bool freezeOnly = false)
         {
             if (hitCollider == null) return false;
 
             string targetMode = ModConfig.RemoverMode.Value;
-            // Ensure DisablePhysics legacy setting converts to FreezeInPlace
-            if (targetMode != "DestroyObject") targetMode = "FreezeInPlace";
+            // Ensure DisablePhysics legacy setting converts to FreezeInPlace (a radius freeze always freezes)
+            if (targetMode != "DestroyObject" || freezeOnly) targetMode = "FreezeInPlace";
 
             var rbParent = hitCollider.GetComponentInParent<Rigidbody>();
             GameObject targetGo = GetTargetObject(hitCollider, rbParent, out bool singleRigidbody);
@@ -264,6 +265,11 @@ namespace PhysicsRemover
             {
                 RestoreRecord(existingRecord);
                 _activeFrozenObjects.Remove(objId);
+                // Its record is done: undo and unfreeze all must not restore it again
+                _allModifiedRecords.Remove(existingRecord);
+                var otherRecords = _undoStack.Where(r => r != existingRecord).Reverse().ToList();
+                _undoStack.Clear();
+                otherRecords.ForEach(_undoStack.Push);
                 PhysicsFusionIntegration.BroadcastFreeze(targetGo, false);
                 NotificationHelper.ShowSuccess("Unfrozen", "🔥 Unfrozen: " + objName + "\n(Physics motion restored)");
                 MelonLogger.Msg("[PhysicsRemover] Unfrozen: '" + objName + "'");
@@ -366,6 +372,7 @@ namespace PhysicsRemover
             }
 
             var action = _undoStack.Pop();
+            _allModifiedRecords.Remove(action);
 
             // Remove from active frozen tracker if present
             if (action.TargetGameObject != null)
@@ -471,7 +478,7 @@ namespace PhysicsRemover
                 if (processedGos.Add(targetGo) && !IsObjectFrozen(targetGo)) // a radius freeze never unfreezes
                 {
                     bool isMap = IsStaticMapObject(col);
-                    if (ProcessTarget(col, isMap))
+                    if (ProcessTarget(col, isMap, true))
                     {
                         count++;
                     }
