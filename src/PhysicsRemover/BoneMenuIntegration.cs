@@ -195,8 +195,8 @@ namespace PhysicsRemover
 
         private static void CycleVRShootButton()
         {
-            string s = ModConfig.VRShootTrigger.Value;
-            string next = s switch
+            string trigger = ModConfig.VRShootTrigger.Value;
+            string next = trigger switch
             {
                 "Disabled" => "RightSecondary",
                 "RightSecondary" => "RightPrimary",

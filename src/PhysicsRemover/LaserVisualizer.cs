@@ -30,8 +30,7 @@ namespace PhysicsRemover
                 _lineRenderer.positionCount = 2;
                 _lineRenderer.useWorldSpace = true;
 
-                Material? lineMat = ShaderHelper.CreateMaterial(Color.cyan, true, 2.5f);
-                _lineRenderer.material = lineMat!;
+                _lineRenderer.material = ShaderHelper.CreateMaterial(Color.cyan, true, 2.5f)!;
 
                 // Setup reticle/ball at target
                 _targetDot = GameObject.CreatePrimitive(PrimitiveType.Sphere);

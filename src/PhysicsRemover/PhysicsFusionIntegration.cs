@@ -179,9 +179,9 @@ namespace PhysicsRemover
 
                 var rbs = targetGo.GetComponentsInChildren<Rigidbody>(true);
                 var localCols = targetGo.GetComponentsInChildren<Collider>(true);
-                foreach (var r in localCols)
+                foreach (var col in localCols)
                 {
-                    if (r != null && !PhysicsManager.IsPartOfPlayer(r)) r.enabled = true;
+                    if (col != null && !PhysicsManager.IsPartOfPlayer(col)) col.enabled = true;
                 }
 
                 if (data.IsFreeze)
